@@ -705,8 +705,8 @@ public class ExcavatorDriveTrainWheels : DriveTrainController, ITracksAGX
         _rightGearRange = gearRange;
         _leftGearRange = gearRange;
         
-        _leftGear.setGearRatio(gearRange);
-        _rightGear.setGearRatio(gearRange);
+        SetGearValueLeft(gearRange);
+        SetGearValueRight(gearRange);
     }
 
     public float NormalizedForwardsInput { get; set; } // -1 a 1
