@@ -34,6 +34,11 @@ public class ExcavatorDriveTrainWheelsTests
         return Field<Hinge[]>(side).Select(hinge => hinge.getMotor1D()).ToArray();
     }
 
+    private Motor1D[] AllBrakes()
+    {
+        return Brakes("_lefttBrakeHinges").Concat(Brakes("_rightBrakeHinges")).ToArray();
+    }
+
     private void Frames(float left, float right, int count = 1)
     {
         for (int frame = 0; frame < count; frame++)
@@ -96,7 +101,7 @@ public class ExcavatorDriveTrainWheelsTests
         Assert.Equal(_driveTrain.LeftTrackInput, _driveTrain.RightTrackInput);
         Assert.True(Field<DryClutch>("_leftClutch").getEngage());
         Assert.True(Field<DryClutch>("_rightClutch").getEngage());
-        Assert.All(Brakes("_lefttBrakeHinges").Concat(Brakes("_rightBrakeHinges")), motor => Assert.False(motor.getEnable()));
+        Assert.All(AllBrakes(), motor => Assert.False(motor.getEnable()));
         // The scene's gearbox ratio 2 of 1..5 gives three quarters of the throttle range.
         float throttle = _driveTrain.minThrottleReference + 0.75f * (_driveTrain.maxThrottleReference - _driveTrain.minThrottleReference);
         Assert.Equal(throttle, Field<CombustionEngine>("_combustionEngine").getThrottle(), 5);
@@ -107,7 +112,7 @@ public class ExcavatorDriveTrainWheelsTests
         Assert.Equal(0, _driveTrain.RightTrackInput);
         Assert.False(Field<DryClutch>("_leftClutch").getEngage());
         Assert.False(Field<DryClutch>("_rightClutch").getEngage());
-        Assert.All(Brakes("_lefttBrakeHinges").Concat(Brakes("_rightBrakeHinges")), motor => Assert.True(motor.getEnable()));
+        Assert.All(AllBrakes(), motor => Assert.True(motor.getEnable()));
     }
 
     [Fact]
@@ -128,7 +133,7 @@ public class ExcavatorDriveTrainWheelsTests
         Assert.All(Brakes("_rightBrakeHinges"), motor => Assert.False(motor.getEnable()));
 
         _driveTrain.SetBrake(0);
-        Assert.All(Brakes("_lefttBrakeHinges").Concat(Brakes("_rightBrakeHinges")), motor => Assert.False(motor.getEnable()));
+        Assert.All(AllBrakes(), motor => Assert.False(motor.getEnable()));
     }
 
     [Fact]
@@ -221,6 +226,6 @@ public class ExcavatorDriveTrainWheelsTests
         Frames(0.005f, 0);
         Assert.Equal(0, _driveTrain.LeftTrackInput);
         Assert.Equal(0, _driveTrain.RightTrackInput);
-        Assert.All(Brakes("_lefttBrakeHinges").Concat(Brakes("_rightBrakeHinges")), motor => Assert.True(motor.getEnable()));
+        Assert.All(AllBrakes(), motor => Assert.True(motor.getEnable()));
     }
 }
