@@ -8,18 +8,10 @@ namespace agx
     {
     }
 
+    /// <summary>A direction; nothing here reads its components.</summary>
     public struct Vec3
     {
-        public double x, y, z;
-
-        public Vec3(double x, double y, double z)
-        {
-            this.x = x;
-            this.y = y;
-            this.z = z;
-        }
-
-        public static Vec3 Z_AXIS() => new Vec3(0, 0, 1);
+        public static Vec3 Z_AXIS() => new Vec3();
     }
 
     /// <summary>The rotation that takes one direction onto another.</summary>
