@@ -293,10 +293,21 @@ public class ExcavatorDriveTrainWheels : DriveTrainController, ITracksAGX
 
     void DisconnectShafts()
     {
-        // The engine is detached before the shaft references are dropped. ConnectShafts builds
-        // fresh shafts the next time the engine starts.
+        // The engine and every shaft are detached before the shaft references are dropped.
+        // ConnectShafts builds fresh shafts the next time the engine starts. Once they are
+        // dropped, there is nothing left to detach.
+        if (engineTorqueConverterShaft == null)
+        {
+            return;
+        }
         _combustionEngine.disconnect(engineTorqueConverterShaft);
         engineTorqueConverterShaft.disconnectAll();
+        torqueConverterGearShaft.disconnectAll();
+        centralGearDifferentialShaft.disconnectAll();
+        differentialRightClutch.disconnectAll();
+        differentialLeftClutch.disconnectAll();
+        leftClutchLeftDifferential.disconnectAll();
+        rightClutchRightDifferential.disconnectAll();
      
         engineTorqueConverterShaft = null;
      

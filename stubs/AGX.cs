@@ -96,16 +96,29 @@ namespace agxPowerLine
         public void setEnable(bool enable) => _enable = enable;
         public bool getEnable() => _enable;
 
+        private readonly List<Unit> _connections = new List<Unit>();
+
+        /// <summary>The units this one is connected to, read by the tests.</summary>
+        public IReadOnlyList<Unit> Connections => _connections;
+
         public void connect(Unit other)
         {
+            _connections.Add(other);
+            other._connections.Add(this);
         }
 
         public void disconnect(Unit other)
         {
+            _connections.Remove(other);
+            other._connections.Remove(this);
         }
 
         public void disconnectAll()
         {
+            foreach (Unit other in _connections.ToArray())
+            {
+                disconnect(other);
+            }
         }
     }
 

@@ -88,6 +88,10 @@ public class ExcavatorDriveTrainWheelsTests
         _driveTrain.StartEngine(true);
         Assert.True(engine.getEnable());
         Assert.True(powerLine.contains(engine));
+        // The restart wires fresh shafts in place of the old ones, so no part keeps a stale one.
+        Assert.Single(engine.Connections);
+        Assert.Equal(2, Field<TorqueConverter>("_torqueConverter").Connections.Count);
+        Assert.Equal(3, Field<Differential>("_differential").Connections.Count);
     }
 
     [Fact]
