@@ -256,15 +256,15 @@ public class ExcavatorDriveTrainWheels : DriveTrainController, ITracksAGX
         ConnectShafts();
 
         // Left Side Track
-        (_leftGears[0], _lefttBrakeHinges[0]) = CreateSideDriveTrainN(_leftDifferential, wheelActLeft0);
-        (_leftGears[1], _lefttBrakeHinges[1]) = CreateSideDriveTrainN(_leftDifferential, wheelActLeft1);
-        (_leftGears[2], _lefttBrakeHinges[2]) = CreateSideDriveTrainN(_leftDifferential, wheelActLeft2);
-        (_leftGears[3], _lefttBrakeHinges[3]) = CreateSideDriveTrainN(_leftDifferential, wheelActLeft3);
-        (_leftGears[4], _lefttBrakeHinges[4]) = CreateSideDriveTrainN(_leftDifferential, wheelActLeft4);
-        (_leftGears[5], _lefttBrakeHinges[5]) = CreateSideDriveTrainN(_leftDifferential, wheelActLeft5);
-        (_leftGears[6], _lefttBrakeHinges[6]) = CreateSideDriveTrainN(_leftDifferential, wheelActLeft6);
-        (_leftGears[7], _lefttBrakeHinges[7]) = CreateSideDriveTrainN(_leftDifferential, wheelActLeft7);
-        (_leftGears[8], _lefttBrakeHinges[8]) = CreateSideDriveTrainN(_leftDifferential, wheelActLeft8);
+        (_leftGears[0], _leftBrakeHinges[0]) = CreateSideDriveTrainN(_leftDifferential, wheelActLeft0);
+        (_leftGears[1], _leftBrakeHinges[1]) = CreateSideDriveTrainN(_leftDifferential, wheelActLeft1);
+        (_leftGears[2], _leftBrakeHinges[2]) = CreateSideDriveTrainN(_leftDifferential, wheelActLeft2);
+        (_leftGears[3], _leftBrakeHinges[3]) = CreateSideDriveTrainN(_leftDifferential, wheelActLeft3);
+        (_leftGears[4], _leftBrakeHinges[4]) = CreateSideDriveTrainN(_leftDifferential, wheelActLeft4);
+        (_leftGears[5], _leftBrakeHinges[5]) = CreateSideDriveTrainN(_leftDifferential, wheelActLeft5);
+        (_leftGears[6], _leftBrakeHinges[6]) = CreateSideDriveTrainN(_leftDifferential, wheelActLeft6);
+        (_leftGears[7], _leftBrakeHinges[7]) = CreateSideDriveTrainN(_leftDifferential, wheelActLeft7);
+        (_leftGears[8], _leftBrakeHinges[8]) = CreateSideDriveTrainN(_leftDifferential, wheelActLeft8);
 
 
         // Right Side Track
@@ -440,7 +440,7 @@ public class ExcavatorDriveTrainWheels : DriveTrainController, ITracksAGX
     private Gear[] _leftGears;
     private Gear[] _rightGears;
 
-    private Hinge[] _lefttBrakeHinges;
+    private Hinge[] _leftBrakeHinges;
     private Hinge[] _rightBrakeHinges;
 
     Differential _leftDifferential, _rightDifferential;
@@ -453,7 +453,7 @@ public class ExcavatorDriveTrainWheels : DriveTrainController, ITracksAGX
         _leftGears = new Gear[9];
         _rightGears = new Gear[9];
 
-        _lefttBrakeHinges = new Hinge[9];
+        _leftBrakeHinges = new Hinge[9];
         _rightBrakeHinges = new Hinge[9];
     }
     public Animator leftTrackAnim;
@@ -505,7 +505,7 @@ public class ExcavatorDriveTrainWheels : DriveTrainController, ITracksAGX
         var maxBrakeStrength = (value * 1.05e6f);
 
 
-        foreach (var leftHinge in _lefttBrakeHinges)
+        foreach (var leftHinge in _leftBrakeHinges)
         {
             leftHinge.getMotor1D().setEnable(value > 0);
             // Speed 0 with a bounded force makes each hinge motor act as a brake that resists
@@ -533,7 +533,7 @@ public class ExcavatorDriveTrainWheels : DriveTrainController, ITracksAGX
         var maxBrakeStrengthLeft = (left * 1.05e6f);
         var maxBrakeStrengthRight = (right * 1.05e6f);
 
-        foreach (var leftHinge in _lefttBrakeHinges)
+        foreach (var leftHinge in _leftBrakeHinges)
         {
             leftHinge.getMotor1D().setEnable(left > 0);
             leftHinge.getMotor1D().setSpeed(0);

@@ -36,7 +36,7 @@ public class ExcavatorDriveTrainWheelsTests
 
     private Motor1D[] AllBrakes()
     {
-        return Brakes("_lefttBrakeHinges").Concat(Brakes("_rightBrakeHinges")).ToArray();
+        return Brakes("_leftBrakeHinges").Concat(Brakes("_rightBrakeHinges")).ToArray();
     }
 
     private void Frames(float left, float right, int count = 1)
@@ -133,7 +133,7 @@ public class ExcavatorDriveTrainWheelsTests
     public void SetBrakeBrakesOneSideOrReleasesAll()
     {
         _driveTrain.SetBrake(1, 0);
-        Assert.All(Brakes("_lefttBrakeHinges"), motor => Assert.True(motor.getEnable()));
+        Assert.All(Brakes("_leftBrakeHinges"), motor => Assert.True(motor.getEnable()));
         Assert.All(Brakes("_rightBrakeHinges"), motor => Assert.False(motor.getEnable()));
 
         _driveTrain.SetBrake(0);
