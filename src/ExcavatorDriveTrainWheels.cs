@@ -618,10 +618,10 @@ public class ExcavatorDriveTrainWheels : DriveTrainController, ITracksAGX
     {
         // The 0.01 band matches the deadzone in UpdateDirection, so tiny stick noise never engages
         // a clutch.
-        @_leftClutchBool = leftValue > 0.01f  || leftValue < -0.01f;
+        _leftClutchBool = leftValue > 0.01f  || leftValue < -0.01f;
         _rightClutchBool = rightValue > 0.01f  || rightValue < -0.01f;
         
-        _leftClutch.setEngage(@_leftClutchBool);
+        _leftClutch.setEngage(_leftClutchBool);
         _rightClutch.setEngage(_rightClutchBool);
     }
 
@@ -701,7 +701,7 @@ public class ExcavatorDriveTrainWheels : DriveTrainController, ITracksAGX
     }
     public void SetLeftClutch(bool enabler)
     {
-        @_leftClutchBool = enabler;
+        _leftClutchBool = enabler;
         _leftClutch.setEngage(enabler);
     }
 
